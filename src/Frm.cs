@@ -38,6 +38,19 @@ namespace 邮箱地址整理工具
         private List<string> aMailList = new List<string>();
         private List<string> extraMailList = new List<string>();
 
+        public Frm()
+        {
+            InitializeComponent();
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            CheckLicense();
+            Application.EnableVisualStyles();
+            Application.Run(new Frm());
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)
