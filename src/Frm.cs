@@ -457,7 +457,7 @@ namespace 邮箱地址整理工具
                     int iSplitNum = 0;      //分批计数器
                     int iSplitBatch = 1;    //分批当前序号
 
-                    this.progressBar.Value = 1;
+                    this.Invoke(new Action(() => this.progressBar.Value = 1));
                     int iProgressCount = 0; //当前进度
                     int iMaxCount = 0;
 
@@ -492,8 +492,9 @@ namespace 邮箱地址整理工具
                             // every file is empty, and keeps it below 100 until the final step.
                             // For example, with 250 rows, row 125 gives 125 * 100 / 251 = 49.
                             int v = iProgressCount * 100 / (iMaxCount + 1);
-                            // Clamping to 1 keeps the bar visibly started at the first rows.
-                            this.progressBar.Value = v < 1 ? 1 : v;
+                            // The bar starts at 1, so it is visibly started at the first rows. It is
+                            // set on the window's thread, and only when the value grows.
+                            if (v > this.progressBar.Value) this.Invoke(new Action(() => this.progressBar.Value = v));
                             string row2 = row.ToLower();
                             // The lowercased row is compared exactly with history lines as read. A
                             // history line only matches if it is lowercase and has no extra
@@ -559,7 +560,7 @@ namespace 邮箱地址整理工具
                         }
                     }
 
-                    this.progressBar.Value = 100;
+                    this.Invoke(new Action(() => this.progressBar.Value = 100));
                     #endregion
 
                     #region 输出

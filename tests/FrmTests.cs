@@ -15,7 +15,13 @@ public class FrmTests : IDisposable
     readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
     readonly Frm frm = new Frm();
 
-    public void Dispose() => Directory.Delete(dir, true);
+    // Disposing here keeps a finalizer from shutting down Mono's browser engine while the next
+    // test's window is made.
+    public void Dispose()
+    {
+        frm.Dispose();
+        Directory.Delete(dir, true);
+    }
 
     T Get<T>(string name) where T : Control => (T)frm.Controls.Find(name, true)[0];
 
@@ -32,7 +38,8 @@ public class FrmTests : IDisposable
 
     // Shows the window, as Main does after CheckLicense, and runs act in it. Each dialog it opens
     // is answered in turn: a file dialog gets the next path (null cancels it), a message box is
-    // noted and closed. The window closes once every path is given and `messages` are seen.
+    // noted and closed on its own thread. The window closes once every path is given and
+    // `messages` are seen.
     List<string> Run(Action act, int messages, params string[] paths)
     {
         var seen = new List<string>();
@@ -49,7 +56,7 @@ public class FrmTests : IDisposable
                 answered.Add(dialog);
                 if (text != null) seen.Add((string)text.GetValue(dialog));
                 string path = text == null ? queue.Dequeue() : null;
-                if (path == null) dialog.Close();
+                if (path == null) dialog.BeginInvoke(new Action(dialog.Close));
                 else
                 {
                     dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
