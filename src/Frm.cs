@@ -398,6 +398,7 @@ namespace 邮箱地址整理工具
             // The results from the previous run are cleared so they are not written out again.
             dicUserMail.Clear();
             aMailList.Clear();
+            extraMailList.Clear();
 
             // The button stays disabled until the worker finishes writing the output.
             btnStart.Enabled = false;
@@ -520,6 +521,13 @@ namespace 邮箱地址整理工具
                                 continue;
                             }
 
+                            // In merge mode the gmail.com addresses are set apart from the merged list.
+                            if (this.rdoMerge.Checked && userName == "gmail.com")
+                            {
+                                extraMailList.Add(row2);
+                                continue;
+                            }
+
                             if (this.chkSameDomain.Checked)
                             {
                                 // Index 1 is the "同域名" item. Any other index, including none
@@ -599,9 +607,11 @@ namespace 邮箱地址整理工具
                     }
                     else
                     {
-                        // In merge mode everything goes into one file, named like the chosen path
-                        // with a .txt extension.
+                        // In merge mode the rest goes into one file, named like the chosen path with
+                        // a .txt extension, and the gmail.com addresses into one beside it, with 谷歌
+                        // after the name.
                         File.AppendAllLines(filePath + fileName + ".txt", aMailList);
+                        if (extraMailList.Count > 0) File.AppendAllLines(filePath + fileName + "谷歌.txt", extraMailList);
                     }
                     btnStart.Enabled = true;
                     btnStart.Text = "开始整理...";

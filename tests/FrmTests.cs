@@ -157,10 +157,10 @@ public class FrmTests : IDisposable
     }
 
     [Fact]
-    public void MergeRunFiltersIntoOneFile()
+    public void MergeRunFiltersIntoOneFileAndSetsGmailApart()
     {
         Get<ListBox>("lstFiles").Items.Add(File("a.txt", "Ann@A.com", "ann@a.com", "no address", "old@a.com", "x@black.com", "y@grey.org"));
-        Get<ListBox>("lstFiles").Items.Add(File("b.txt", "bob@b.com"));
+        Get<ListBox>("lstFiles").Items.Add(File("b.txt", "bob@b.com", "Carol@Gmail.com"));
         Get<CheckBox>("chkDistinct").Checked = true;
         Get<CheckBox>("chkHistory").Checked = true;
         Get<TextBox>("txtHistoryFile").Text = File("history.txt", "old@a.com");
@@ -169,6 +169,7 @@ public class FrmTests : IDisposable
         var seen = Run(() => Click("btnStart"), 1, Path.Combine(dir, "out.txt"));
         Assert.Equal(new[] { "整理完成" }, seen);
         Assert.Equal(new[] { "ann@a.com", "ann@a.com", "bob@b.com" }, Read("out.txt"));
+        Assert.Equal(new[] { "carol@gmail.com" }, Read("out谷歌.txt"));
         Assert.Equal(100, Get<ProgressBar>("progressBar").Value);
         Assert.True(Get<Button>("btnStart").Enabled);
     }
@@ -176,7 +177,7 @@ public class FrmTests : IDisposable
     [Fact]
     public void BatchRunGroupsSameDomainAndSplits()
     {
-        Get<ListBox>("lstFiles").Items.Add(File("a.txt", "a@x.com", "b@y.com", "c@x.com", "d@y.com", "e@z.com"));
+        Get<ListBox>("lstFiles").Items.Add(File("a.txt", "a@x.com", "b@y.com", "c@x.com", "d@y.com", "e@gmail.com"));
         Get<RadioButton>("rdoBatch").Checked = true;
         Get<TextBox>("txtBatchSize").Text = "2";
         Get<CheckBox>("chkSameDomain").Checked = true;
@@ -184,6 +185,6 @@ public class FrmTests : IDisposable
         Run(() => Click("btnStart"), 1, Path.Combine(dir, "out.txt"));
         Assert.Equal(new[] { "a@x.com", "c@x.com" }, Read("out1.txt"));
         Assert.Equal(new[] { "b@y.com", "d@y.com" }, Read("out2.txt"));
-        Assert.Equal(new[] { "e@z.com" }, Read("out3.txt"));
+        Assert.Equal(new[] { "e@gmail.com" }, Read("out3.txt"));
     }
 }
