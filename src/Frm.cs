@@ -400,9 +400,11 @@ namespace 邮箱地址整理工具
             aMailList.Clear();
             extraMailList.Clear();
 
-            // The button stays disabled until the worker finishes writing the output.
+            // The button stays disabled until the worker has written the output or failed.
             btnStart.Enabled = false;
             btnStart.Text = "正在整理...";
+            // The domain mode is read here, on the window's thread, for the worker.
+            int iDomainMode = this.cboDomainMode.SelectedIndex;
             new Thread(() =>
             {
                 try
@@ -414,18 +416,17 @@ namespace 邮箱地址整理工具
                     {
                         try
                         {
-                            // If the history file can't be read, the list stays empty and the
-                            // history filter is silently skipped.
+                            // If the history file can't be read, the run stops with the error.
                             string[] arr1 = File.ReadAllLines(this.txtHistoryFile.Text, Encoding.Default);
                             foreach (var row in arr1)
                             {
                                 string row2 = row;
-                                gHisList.Add(row2);
+                                gHisList.Add(row2.Trim().ToLower());
                             }
                         }
                         catch
                         {
-
+                            throw;
                         }
                     }
 
@@ -440,10 +441,9 @@ namespace 邮箱地址整理工具
                         foreach (var row in arr)
                         {
                             string row2 = row;
-                            // The '@' is stripped so "@x.com" and "x.com" both match the domain
-                            // taken from an address. Spaces are kept, so "a.com; b.com" does not
-                            // match " b.com".
-                            bLackUserName.Add(row2.Replace("@", ""));
+                            // The '@' and spaces are stripped and the rest lowercased, so "@X.com" and
+                            // " x.com" both match the domain taken from an address.
+                            bLackUserName.Add(row2.Replace("@", "").Trim().ToLower());
                         }
                     }
 
@@ -497,9 +497,7 @@ namespace 邮箱地址整理工具
                             // set on the window's thread, and only when the value grows.
                             if (v > this.progressBar.Value) this.Invoke(new Action(() => this.progressBar.Value = v));
                             string row2 = row.ToLower();
-                            // The lowercased row is compared exactly with history lines as read. A
-                            // history line only matches if it is lowercase and has no extra
-                            // spaces.
+                            // The lowercased row is compared with the trimmed, lowercased history lines.
                             if (this.chkHistory.Checked && gHisList.Count > 0 && gHisList.Contains(row2))
                             {
                                 continue;
@@ -532,7 +530,7 @@ namespace 邮箱地址整理工具
                             {
                                 // Index 1 is the "同域名" item. Any other index, including none
                                 // selected, keeps the plain order.
-                                if (this.cboDomainMode.SelectedIndex == 1)
+                                if (iDomainMode == 1)
                                 {
                                     if (dicUserMail.ContainsKey(userName))
                                     {
@@ -556,7 +554,7 @@ namespace 邮箱地址整理工具
                     // enumeration order, after any ungrouped ones.
                     if (this.chkSameDomain.Checked)
                     {
-                        if (this.cboDomainMode.SelectedIndex == 1)
+                        if (iDomainMode == 1)
                         {
                             foreach (string key in dicUserMail.Keys)
                             {
@@ -589,9 +587,8 @@ namespace 邮箱地址整理工具
                             
                             if (this.rdoBatch.Checked && iSplitNum == iSplitCount)
                             {
-                                // AppendAllLines adds to an existing file of the same name instead
-                                // of replacing it.
-                                File.AppendAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
+                                // WriteAllLines replaces an existing file of the same name.
+                                File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
                                 iSplitNum = 0;
                                 iSplitBatch++;
                                 zList.Clear();
@@ -601,7 +598,7 @@ namespace 邮箱地址整理工具
                         // addresses.
                         if (zList.Count > 0)
                         {
-                            File.AppendAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
+                            File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
                             zList.Clear();
                         }
                     }
@@ -610,18 +607,23 @@ namespace 邮箱地址整理工具
                         // In merge mode the rest goes into one file, named like the chosen path with
                         // a .txt extension, and the gmail.com addresses into one beside it, with 谷歌
                         // after the name.
-                        File.AppendAllLines(filePath + fileName + ".txt", aMailList);
-                        if (extraMailList.Count > 0) File.AppendAllLines(filePath + fileName + "谷歌.txt", extraMailList);
+                        File.WriteAllLines(filePath + fileName + ".txt", aMailList);
+                        if (extraMailList.Count > 0) File.WriteAllLines(filePath + fileName + "谷歌.txt", extraMailList);
                     }
-                    btnStart.Enabled = true;
-                    btnStart.Text = "开始整理...";
-                    MessageBox.Show("整理完成");
+                    this.Invoke(new Action(() => btnStart.Enabled = true));
+                    this.Invoke(new Action(() => btnStart.Text = "开始整理..."));
+                    this.Invoke(new Action(() => MessageBox.Show("整理完成")));
 
                     #endregion
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    // An error ends the run: the button is given back and the error is shown,
+                    // unless the window is already closed.
+                    if (this.IsDisposed) return;
+                    this.Invoke(new Action(() => btnStart.Enabled = true));
+                    this.Invoke(new Action(() => btnStart.Text = "开始整理..."));
+                    this.Invoke(new Action(() => MessageBox.Show("整理失败：" + ex.Message)));
                 }
             }).Start();
         }

@@ -134,7 +134,7 @@ public class FrmTests : IDisposable
     }
 
     [Fact]
-    public void StartChecksItsSettingsInOrderAndStopsOnCancel()
+    public void StartChecksItsSettingsStopsOnCancelAndReportsAFailedRun()
     {
         var seen = Run(() =>
         {
@@ -150,8 +150,11 @@ public class FrmTests : IDisposable
             Click("btnStart");
             Get<TextBox>("txtBatchSize").Text = "2";
             Click("btnStart");
-        }, 4, new string[] { null });
-        Assert.Equal(new[] { "至少选择1个文件", "已开启历史记录过滤，请选择历史记录文件", "已开启域名黑名单，请设置域名黑名单", "已开启分批，请设置分批数量" }, seen);
+            Get<TextBox>("txtBatchSize").Text = "2a";
+            Click("btnStart");
+        }, 5, null, Path.Combine(dir, "out.txt"));
+        Assert.Equal(new[] { "至少选择1个文件", "已开启历史记录过滤，请选择历史记录文件", "已开启域名黑名单，请设置域名黑名单", "已开启分批，请设置分批数量" }, seen.Take(4));
+        Assert.StartsWith("整理失败", seen[4]);
         Assert.True(Get<Button>("btnStart").Enabled);
         Assert.Single(Directory.GetFiles(dir));
     }
@@ -163,9 +166,11 @@ public class FrmTests : IDisposable
         Get<ListBox>("lstFiles").Items.Add(File("b.txt", "bob@b.com", "Carol@Gmail.com"));
         Get<CheckBox>("chkDistinct").Checked = true;
         Get<CheckBox>("chkHistory").Checked = true;
-        Get<TextBox>("txtHistoryFile").Text = File("history.txt", "old@a.com");
+        Get<TextBox>("txtHistoryFile").Text = File("history.txt", "Old@A.com ");
         Get<CheckBox>("chkBlacklist").Checked = true;
-        Get<TextBox>("txtBlacklist").Text = "@black.com;grey.org";
+        Get<TextBox>("txtBlacklist").Text = "@Black.com; grey.org";
+        File("out谷歌.txt", "stale@a.com");
+        Control.CheckForIllegalCrossThreadCalls = true;
         var seen = Run(() => Click("btnStart"), 1, Path.Combine(dir, "out.txt"));
         Assert.Equal(new[] { "整理完成" }, seen);
         Assert.Equal(new[] { "ann@a.com", "ann@a.com", "bob@b.com" }, Read("out.txt"));
@@ -182,6 +187,7 @@ public class FrmTests : IDisposable
         Get<TextBox>("txtBatchSize").Text = "2";
         Get<CheckBox>("chkSameDomain").Checked = true;
         Get<ComboBox>("cboDomainMode").SelectedIndex = 1;
+        File("out1.txt", "stale@a.com");
         Run(() => Click("btnStart"), 1, Path.Combine(dir, "out.txt"));
         Assert.Equal(new[] { "a@x.com", "c@x.com" }, Read("out1.txt"));
         Assert.Equal(new[] { "b@y.com", "d@y.com" }, Read("out2.txt"));
