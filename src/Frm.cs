@@ -34,7 +34,7 @@ namespace 邮箱地址整理工具
         private System.Windows.Forms.CheckBox chkNotice;
         private System.Windows.Forms.ProgressBar progressBar;
         private string savePath;
-        private Dictionary<string, List<string>> dicUserMail = new Dictionary<string, List<string>>();
+        private Dictionary<string, List<string>> dicDomainMail = new Dictionary<string, List<string>>();
         private List<string> aMailList = new List<string>();
         private List<string> extraMailList = new List<string>();
 
@@ -396,7 +396,7 @@ namespace 邮箱地址整理工具
             else return;
 
             // The results from the previous run are cleared so they are not written out again.
-            dicUserMail.Clear();
+            dicDomainMail.Clear();
             aMailList.Clear();
             extraMailList.Clear();
 
@@ -434,7 +434,7 @@ namespace 邮箱地址整理工具
 
                     #region 域名名单处理
 
-                    List<string> bLackUserName = new List<string>();
+                    List<string> blackDomainList = new List<string>();
                     if (chkBlacklist.Checked)
                     {
                         string[] arr = this.txtBlacklist.Text.Split(';');
@@ -443,7 +443,7 @@ namespace 邮箱地址整理工具
                             string row2 = row;
                             // The '@' and spaces are stripped and the rest lowercased, so "@X.com" and
                             // " x.com" both match the domain taken from an address.
-                            bLackUserName.Add(row2.Replace("@", "").Trim().ToLower());
+                            blackDomainList.Add(row2.Replace("@", "").Trim().ToLower());
                         }
                     }
 
@@ -505,8 +505,8 @@ namespace 邮箱地址整理工具
 
                             // The domain is whatever follows the last '@'. A row with no '@' gives
                             // the whole row, because LastIndexOf returns -1.
-                            string userName = row2.Substring(row2.LastIndexOf("@") + 1);
-                            if (this.chkBlacklist.Checked && bLackUserName.Count > 0 && bLackUserName.Contains(userName))
+                            string domain = row2.Substring(row2.LastIndexOf("@") + 1);
+                            if (this.chkBlacklist.Checked && blackDomainList.Count > 0 && blackDomainList.Contains(domain))
                             {
                                 continue;
                             }
@@ -520,7 +520,7 @@ namespace 邮箱地址整理工具
                             }
 
                             // In merge mode the gmail.com addresses are set apart from the merged list.
-                            if (this.rdoMerge.Checked && userName == "gmail.com")
+                            if (this.rdoMerge.Checked && domain == "gmail.com")
                             {
                                 extraMailList.Add(row2);
                                 continue;
@@ -532,11 +532,11 @@ namespace 邮箱地址整理工具
                                 // selected, keeps the plain order.
                                 if (iDomainMode == 1)
                                 {
-                                    if (dicUserMail.ContainsKey(userName))
+                                    if (dicDomainMail.ContainsKey(domain))
                                     {
-                                        dicUserMail[userName].Add(row2);
+                                        dicDomainMail[domain].Add(row2);
                                     }
-                                    else dicUserMail.Add(userName, new List<string>() { row2 });
+                                    else dicDomainMail.Add(domain, new List<string>() { row2 });
                                 }
                                 else
                                 {
@@ -556,9 +556,9 @@ namespace 邮箱地址整理工具
                     {
                         if (iDomainMode == 1)
                         {
-                            foreach (string key in dicUserMail.Keys)
+                            foreach (string key in dicDomainMail.Keys)
                             {
-                                foreach (string addr in dicUserMail[key])
+                                foreach (string addr in dicDomainMail[key])
                                 {
                                     aMailList.Add(addr);
                                 }
