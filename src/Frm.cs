@@ -420,8 +420,7 @@ namespace 邮箱地址整理工具
                             string[] arr1 = File.ReadAllLines(this.txtHistoryFile.Text, Encoding.Default);
                             foreach (var row in arr1)
                             {
-                                string row2 = row;
-                                gHisList.Add(row2.Trim().ToLower());
+                                gHisList.Add(row.Trim().ToLower());
                             }
                         }
                         catch
@@ -440,10 +439,9 @@ namespace 邮箱地址整理工具
                         string[] arr = this.txtBlacklist.Text.Split(';');
                         foreach (var row in arr)
                         {
-                            string row2 = row;
                             // The '@' and spaces are stripped and the rest lowercased, so "@X.com" and
                             // " x.com" both match the domain taken from an address.
-                            blackDomainList.Add(row2.Replace("@", "").Trim().ToLower());
+                            blackDomainList.Add(row.Replace("@", "").Trim().ToLower());
                         }
                     }
 
@@ -465,12 +463,11 @@ namespace 邮箱地址整理工具
 
                     // The first pass only counts rows for the progress bar. It applies the same
                     // Distinct as the main pass so the total matches the rows actually walked.
-                    foreach (var item in this.lstFiles.Items)
+                    foreach (string f in this.lstFiles.Items)
                     {
-                        string f = (string)item;
                         string[] arr = File.ReadAllLines(f, Encoding.Default);
                         if (this.chkDistinct.Checked)
-                            arr = arr.ToList().Distinct().ToArray();
+                            arr = arr.Distinct().ToArray();
                         iMaxCount += arr.Length;
                     }
 
@@ -478,13 +475,12 @@ namespace 邮箱地址整理工具
 
                     #region 整理数据
 
-                    foreach (var item in this.lstFiles.Items)
+                    foreach (string f in this.lstFiles.Items)
                     {
-                        string f = (string)item;
                         string[] arr = File.ReadAllLines(f, Encoding.Default);
 
                         if (this.chkDistinct.Checked)
-                            arr = arr.ToList().Distinct().ToArray();
+                            arr = arr.Distinct().ToArray();
 
                         foreach (string row in arr)
                         {
@@ -511,9 +507,7 @@ namespace 邮箱地址整理工具
                                 continue;
                             }
 
-                            var b = Regexs.IsValidEmail(row2);
-
-                            if (false == b)
+                            if (false == Regexs.IsValidEmail(row2))
                             {
                                 //验证不通过
                                 continue;
@@ -581,9 +575,8 @@ namespace 邮箱地址整理工具
                         List<string> zList = new List<string>();
                         foreach (string row in aMailList)
                         {
-                            string row2 = row;
                             iSplitNum++;
-                            zList.Add(row2);
+                            zList.Add(row);
                             
                             if (this.rdoBatch.Checked && iSplitNum == iSplitCount)
                             {
