@@ -411,16 +411,16 @@ namespace 邮箱地址整理工具
                 {
                     #region 历史记录处理
 
-                    List<string> gHisList = new List<string>();
+                    List<string> historyList = new List<string>();
                     if (chkHistory.Checked && false == string.IsNullOrEmpty(this.txtHistoryFile.Text))
                     {
                         try
                         {
                             // If the history file can't be read, the run stops with the error.
-                            string[] arr1 = File.ReadAllLines(this.txtHistoryFile.Text, Encoding.Default);
-                            foreach (var row in arr1)
+                            string[] historyRows = File.ReadAllLines(this.txtHistoryFile.Text, Encoding.Default);
+                            foreach (var row in historyRows)
                             {
-                                gHisList.Add(row.Trim().ToLower());
+                                historyList.Add(row.Trim().ToLower());
                             }
                         }
                         catch
@@ -492,22 +492,22 @@ namespace 邮箱地址整理工具
                             // The bar starts at 1, so it is visibly started at the first rows. It is
                             // set on the window's thread, and only when the value grows.
                             if (v > this.progressBar.Value) this.Invoke(new Action(() => this.progressBar.Value = v));
-                            string row2 = row.ToLower();
+                            string mail = row.ToLower();
                             // The lowercased row is compared with the trimmed, lowercased history lines.
-                            if (this.chkHistory.Checked && gHisList.Count > 0 && gHisList.Contains(row2))
+                            if (this.chkHistory.Checked && historyList.Count > 0 && historyList.Contains(mail))
                             {
                                 continue;
                             }
 
                             // The domain is whatever follows the last '@'. A row with no '@' gives
                             // the whole row, because LastIndexOf returns -1.
-                            string domain = row2.Substring(row2.LastIndexOf("@") + 1);
+                            string domain = mail.Substring(mail.LastIndexOf("@") + 1);
                             if (this.chkBlacklist.Checked && blackDomainList.Count > 0 && blackDomainList.Contains(domain))
                             {
                                 continue;
                             }
 
-                            if (false == Regexs.IsValidEmail(row2))
+                            if (false == Regexs.IsValidEmail(mail))
                             {
                                 //验证不通过
                                 continue;
@@ -516,7 +516,7 @@ namespace 邮箱地址整理工具
                             // In merge mode the gmail.com addresses are set apart from the merged list.
                             if (this.rdoMerge.Checked && domain == "gmail.com")
                             {
-                                extraMailList.Add(row2);
+                                extraMailList.Add(mail);
                                 continue;
                             }
 
@@ -528,18 +528,18 @@ namespace 邮箱地址整理工具
                                 {
                                     if (dicDomainMail.ContainsKey(domain))
                                     {
-                                        dicDomainMail[domain].Add(row2);
+                                        dicDomainMail[domain].Add(mail);
                                     }
-                                    else dicDomainMail.Add(domain, new List<string>() { row2 });
+                                    else dicDomainMail.Add(domain, new List<string>() { mail });
                                 }
                                 else
                                 {
-                                    aMailList.Add(row2);
+                                    aMailList.Add(mail);
                                 }
                             }
                             else
                             {
-                                aMailList.Add(row2);
+                                aMailList.Add(mail);
                             }
                         }
                     }
@@ -572,27 +572,27 @@ namespace 邮箱地址整理工具
                     string fileName = Path.GetFileNameWithoutExtension(savePath);
                     if (this.rdoBatch.Checked)
                     {
-                        List<string> zList = new List<string>();
+                        List<string> batchList = new List<string>();
                         foreach (string row in aMailList)
                         {
                             iSplitNum++;
-                            zList.Add(row);
+                            batchList.Add(row);
                             
                             if (this.rdoBatch.Checked && iSplitNum == iSplitCount)
                             {
                                 // WriteAllLines replaces an existing file of the same name.
-                                File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
+                                File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", batchList);
                                 iSplitNum = 0;
                                 iSplitBatch++;
-                                zList.Clear();
+                                batchList.Clear();
                             }
                         }
                         // This writes the final partial batch, which holds fewer than iSplitCount
                         // addresses.
-                        if (zList.Count > 0)
+                        if (batchList.Count > 0)
                         {
-                            File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", zList);
-                            zList.Clear();
+                            File.WriteAllLines(filePath + fileName + iSplitBatch + ".txt", batchList);
+                            batchList.Clear();
                         }
                     }
                     else
