@@ -356,7 +356,7 @@ namespace 邮箱地址整理工具
         {
             // Code 8 is backspace, so editing still works. With canDot, a '.' is accepted only
             // when the text has no dot yet.
-            return (canDot && c == '.') ? txt.Contains(".") == false : ((c >= '0' && c <= '9') || c == 8);
+            return (canDot && c == '.') ? txt.Contains(".") == false : ((c >= '0' && c <= '9') || c == (char)Keys.Back);
         }
         /// <summary>
         /// *************************开始整理👀*************************
