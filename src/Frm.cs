@@ -603,9 +603,12 @@ namespace 邮箱地址整理工具
                         File.WriteAllLines(filePath + fileName + ".txt", aMailList);
                         if (extraMailList.Count > 0) File.WriteAllLines(filePath + fileName + "谷歌.txt", extraMailList);
                     }
-                    this.Invoke(new Action(() => btnStart.Enabled = true));
-                    this.Invoke(new Action(() => btnStart.Text = "开始整理..."));
-                    this.Invoke(new Action(() => MessageBox.Show("整理完成")));
+                    this.Invoke(new Action(() =>
+                    {
+                        btnStart.Enabled = true;
+                        btnStart.Text = "开始整理...";
+                        MessageBox.Show("整理完成");
+                    }));
 
                     #endregion
                 }
@@ -614,9 +617,12 @@ namespace 邮箱地址整理工具
                     // An error ends the run: the button is given back and the error is shown,
                     // unless the window is already closed.
                     if (this.IsDisposed) return;
-                    this.Invoke(new Action(() => btnStart.Enabled = true));
-                    this.Invoke(new Action(() => btnStart.Text = "开始整理..."));
-                    this.Invoke(new Action(() => MessageBox.Show("整理失败：" + ex.Message)));
+                    this.Invoke(new Action(() =>
+                    {
+                        btnStart.Enabled = true;
+                        btnStart.Text = "开始整理...";
+                        MessageBox.Show("整理失败：" + ex.Message);
+                    }));
                 }
             }).Start();
         }
